@@ -38,6 +38,7 @@ namespace KCWin
                 BrimeDor kc = new BrimeDor();
                 Asm09Lib asm = new Asm09Lib();
                 byte[] object_code = new byte[0];
+                Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
                 Console.OutputEncoding = Encoding.GetEncoding(932);
                 Console.WriteLine();
                 Console.WriteLine("6809 Cross K Compiler  Version 2.1");
@@ -74,7 +75,7 @@ namespace KCWin
                 kc.IsV2 = IsV2;
                 kc.IgnoreOption = false;
                 kc.SkipOptimize = true;
-                kc.Execute(source, "", ref asmtxt, !IsRJ);
+                kc.Execute(source, "", out asmtxt, !IsRJ);
                 start = kc.StartAddress;
                 work = kc.WorkAddress;
                 stack = kc.UserStack;
@@ -87,7 +88,7 @@ namespace KCWin
                 kc.WorkAddress = work;
                 kc.UserStack = stack;
                 kc.InputBuffer = inpbuf;
-                res = kc.Execute(source, inFile, ref asmtxt, !IsRJ);
+                res = kc.Execute(source, inFile, out asmtxt, !IsRJ);
                 if (res != 0)
                 {
                     ErrorList(kc);
@@ -126,7 +127,7 @@ namespace KCWin
                 if (IsO) //オブジェクトファイルの生成
                 {
                     Console.WriteLine("アセンブルを開始します。");
-                    int ares = asm.Execute(asmtxt, ref object_code, true);
+                    int ares = asm.Execute(asmtxt, out object_code, true);
                     AssembleList(asm);
                     Console.WriteLine();
                     if (ares != 0) //アセンブルエラーの件数

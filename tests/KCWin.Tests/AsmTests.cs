@@ -1,0 +1,90 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using Asm09Library;
+using Xunit;
+
+namespace KCWin.Tests
+{
+	public class AsmTests
+	{
+		static AsmTests() { Encoding.RegisterProvider(CodePagesEncodingProvider.Instance); }
+
+		[Fact]
+		public void ExecuteAssemblesListsAndKeepsLabels()
+		{
+			var asm = new Asm09Lib();
+			int r = asm.Execute(new[] { " ORG $1000", "START LDA #1", " LDX #MSG", "MSG FCC \"AB\"", " END START" }, out byte[] bin);
+			Assert.Equal(0, r);
+			Assert.Equal(new byte[] { 0x86, 0x01, 0x8E, 0x10, 0x05, 0x41, 0x42 }, bin);
+			Assert.Equal(0x1000, asm.StartAddress);
+			Assert.Equal(0x1000, asm.EntryAddress);
+			Assert.Equal(0x1005, asm.LabelInformation["MSG"]);
+			Assert.Contains(asm.AssembleList, s => s.Contains("1002 8E   1005"));
+		}
+
+		[Fact]
+		public void UndefinedLabelIsAnErrorWithItsName()
+		{
+			var asm = new Asm09Lib();
+			int r = asm.Execute(new[] { " ORG $1000", " LDX #NOWHERE" }, out byte[] bin);
+			Assert.Equal(-2, r);
+			Assert.Contains(asm.ErrorInformation, e => e.Line == 1 && e.Message.Contains("'NOWHERE'"));
+		}
+
+		[Fact]
+		public void CalcUsesTheLabelsOfTheLastRun()
+		{
+			var asm = new Asm09Lib();
+			asm.Execute(new[] { " ORG $8000", "TOP NOP" }, out byte[] bin);
+			Assert.Equal(0x8010, asm.Calc32("TOP+$10"));
+			Assert.Equal(-32767, asm.Calc("TOP+1"));
+			Assert.Equal(0x34, asm.Calc8("$1234"));
+		}
+
+		[Fact]
+		public void MotorolaSRoundTrip()
+		{
+			var asm = new Asm09Lib();
+			string f = Path.GetTempFileName();
+			byte[] data = Enumerable.Range(0, 40).Select(i => (byte)(i * 7)).ToArray();
+			asm.WriteMotorolaS(f, data, 0x4D00, 0x4D02, "KC");
+			Assert.StartsWith("S1234D00", File.ReadAllLines(f)[1]);
+			int start = 0, entry = 0;
+			string header = "";
+			Assert.Equal(data, asm.ReadMotorolaS(f, ref start, ref entry, ref header));
+			Assert.Equal(0x4D00, start);
+			Assert.Equal(0x4D02, entry);
+			Assert.Equal("KC", header);
+		}
+
+		[Fact]
+		public void ExecuteOs9WritesHeaderParityAndCrc()
+		{
+			var asm = new Asm09Lib();
+			int r = asm.ExecuteOs9(new[] { " MOD EEND,NAME,$11,$81,ENTRY,$100", "NAME FCS \"T\"", "ENTRY RTS", " EMOD", "EEND EQU *" }, out byte[] bin, false, false);
+			Assert.Equal(0, r);
+			Assert.Equal(new byte[] { 0x87, 0xCD, 0x00, 0x12, 0x00, 0x0D, 0x11, 0x81 }, bin.Take(8).ToArray());
+			Assert.Equal(0xFF, bin.Take(9).Aggregate(0, (a, b) => a ^ b));
+			Assert.Equal(18, bin.Length);
+			Assert.Equal(new byte[] { 0x80, 0x0F, 0xE3 }, Os9Crc(bin));
+		}
+
+		// OS-9 の CRC: モジュール全体(CRC を含む)を通すと $800FE3 になる
+		internal static byte[] Os9Crc(byte[] module)
+		{
+			uint crc = 0xFFFFFF;
+			foreach (byte b in module)
+			{
+				crc ^= (uint)b << 16;
+				for (int i = 0; i < 8; i++)
+				{
+					crc <<= 1;
+					if ((crc & 0x1000000) != 0) crc ^= 0x800063;
+				}
+			}
+			crc &= 0xFFFFFF;
+			return new[] { (byte)(crc >> 16), (byte)(crc >> 8), (byte)crc };
+		}
+	}
+}
