@@ -10,6 +10,17 @@ namespace KCWin.Tests
 		static CompilerTests() { Encoding.RegisterProvider(CodePagesEncodingProvider.Instance); }
 
 		[Fact]
+		public void ExecuteCompilesWithTheRuntimeLibrary()
+		{
+			var kc = new BrimeDor();
+			kc.LibraryPath = "";
+			Assert.Equal(0, kc.Execute(new[] { "A=3", "PRINT A*A,/" }, "t.k", out string[] asm, true));
+			Assert.Contains(asm, s => s.StartsWith(" lbsr _muls"));
+			Assert.Contains(asm, s => s.StartsWith("_muls"));
+			Assert.Equal("_end equ _work+0 _Line=000000", asm[asm.Length - 1]);
+		}
+
+		[Fact]
 		public void GetIncludedSourceExpandsIncludesAndRemovesComments()
 		{
 			string d = Kc.NewDir();

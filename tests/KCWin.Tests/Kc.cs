@@ -27,9 +27,9 @@ namespace KCWin.Tests
 			return Run(dir, a);
 		}
 
-		public static (int Code, string Output) Run(string dir, params string[] args) => Run(AppContext.BaseDirectory, dir, "", args);
+		public static (int Code, string Output) Run(string dir, params string[] args) => Start(AppContext.BaseDirectory, dir, "", args);
 
-		public static (int Code, string Output) Run(string bin, string dir, string input, params string[] args)
+		public static (int Code, string Output) Start(string bin, string dir, string input, params string[] args)
 		{
 			var psi = new ProcessStartInfo("dotnet") { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardInput = true, StandardOutputEncoding = Encoding.GetEncoding(932) };
 			psi.ArgumentList.Add(Path.Combine(bin, "KCWin.dll"));
