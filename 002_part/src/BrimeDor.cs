@@ -478,6 +478,7 @@ namespace EvdaNia
 				AsmAdd(" pulu d");
 				AsmAdd(" ora ,u+");
 				AsmAdd(" orb ,u+");
+				AsmAdd(" cmpd #0");
 				AsmAdd(" pshu d");
 			}
 		}
@@ -490,6 +491,7 @@ namespace EvdaNia
 				AsmAdd(" pulu d");
 				AsmAdd(" anda ,u+");
 				AsmAdd(" andb ,u+");
+				AsmAdd(" cmpd #0");
 				AsmAdd(" pshu d");
 			}
 		}
@@ -601,6 +603,7 @@ namespace EvdaNia
 						AsmAdd(" pulu d");
 						AsmAdd("*dont optimize");
 						AsmAdd(" lbsr _divs");
+						AsmAdd(" leax ,x");
 						AsmAdd(" pshu x");
 						break;
 				}
@@ -683,7 +686,7 @@ namespace EvdaNia
 						case "ADR": Adr(); break;
 						case "HIGH": HighLow(true); break;
 						case "LOW": HighLow(false); break;
-						case "NOT": Not(); return;
+						case "NOT": Not(); break;
 						case "PEEK": Peek(false); break;
 						case "DPEEK": Peek(true); break;
 						case "RND": Rnd(); break;
@@ -773,6 +776,7 @@ namespace EvdaNia
 							AsmAdd(((var.Type != Type.Array) ? " ldx " : " leax ") + GetVarCode(var));
 							AsmAdd(" ldb d,x");
 							AsmAdd(" clra");
+							AsmAdd(" tstb");
 						}
 					}
 				}
@@ -880,13 +884,14 @@ namespace EvdaNia
 			List.MoveNext();
 			if (IsConst()) {
 				int w = Calc(List);
-				AsmAdd(" ldd #$" + ((short)(high?w / 256:w & 255)).ToString("x4"));
+				AsmAdd(" ldd #$" + ((short)(high?(w >> 8) & 255:w & 255)).ToString("x4"));
 			} else {
 				Expression();
 				AsmAdd(" pulu d");
 				if (high)
 					AsmAdd(" tfr a,b");
 				AsmAdd(" clra");
+				AsmAdd(" tstb");
 			}
 			AsmAdd(" pshu d");
 			if (!List.IsToken(Type.RParen))
@@ -1867,7 +1872,7 @@ namespace EvdaNia
 			set {ignoreOption = value;}
 		}
 		public bool IsV2 {
-			set {isv2 = value; ignoreCase = false; SetCase();}
+			set {isv2 = value; if (value) ignoreCase = false; SetCase();}
 			get {return isv2;}
 		}
 		public bool RemoveFunction {
@@ -2127,11 +2132,11 @@ namespace EvdaNia
 					} else if (IsMatch(i,@" ldd #\$00.+") && IsMatch(i+1,@" stb ,y\+")) {
 						Array.Resize(ref list, list.Length+1);
 						list[list.Length-1] = AsmText[i].Replace("ldd","ldb");
-					} else if (IsMatch(i,@" addd ,u\+\+") && IsMatch(i-1,@" ldd .+") && IsMatch(i-2,@" pshu d")) {
+					} else if (IsMatch(i,@" addd ,u\+\+") && IsMatch(i-1,@" ldd .+") && IsMatch(i-2,@" pshu d") && !AsmText[i-1].Contains(",u++")) {
 						Array.Resize(ref list, list.Length-1);
 						list[list.Length-1] = string.Format(" addd {0}",AsmText[i-1].Substring(5));
 					} else if (IsMatch(i,@" addd #1") && IsMatch(i-1,@" comb") && IsMatch(i-2,@" coma")
-					           && IsMatch(i-3,@" subd ,u\+\+") && IsMatch(i-4,@" ldd .+") && IsMatch(i-5,@" pshu d")) {
+					           && IsMatch(i-3,@" subd ,u\+\+") && IsMatch(i-4,@" ldd .+") && IsMatch(i-5,@" pshu d") && !AsmText[i-4].Contains(",u++")) {
 						Array.Resize(ref list, list.Length-4);
 						list[list.Length-1] = string.Format(" subd {0}",AsmText[i-4].Substring(5));
 					} else if (IsMatch(i,@" ldd .+") && IsMatch(i-1,@" std .+") && AsmText[i].Substring(4,14).Equals(AsmText[i-1].Substring(4,14)) && !AsmText[i].Contains(",u++")) {
@@ -3007,6 +3012,7 @@ namespace EvdaNia
 			if (l_default.Equals(""))
 				AsmAdd(" lbra " + l_exit);
 			if (List.IsToken(Type.Null)) {
+				loopstack.Pop();
 				ErrAdd(line, 文法不正, -2, KCMsg.SwitchWithoutSwend);
 				return;
 			} else
@@ -3026,6 +3032,7 @@ namespace EvdaNia
 			}
 			AsmAdd(l_exit + " equ *");
 			AsmAdd(" leau 2,u");
+			loopstack.Pop();
 			List.MoveNext();
 		}
 		
@@ -3132,7 +3139,7 @@ namespace EvdaNia
 			while( !List.IsToken(Type.Null) && !(List.IsToken(Type.Eol) || List.IsToken(Type.SemiColon)) ) {
 				int n = Calc(List);
 				if (List.IsToken(Type.Sharp)) {
-					l += string.Format("${0},${1}",((short)(n / 256)).ToString("x2"), (n & 255).ToString("x2"));
+					l += string.Format("${0},${1}",((n >> 8) & 255).ToString("x2"), (n & 255).ToString("x2"));
 					List.MoveNext();
 				} else
 					l += "$" + (n & 255).ToString("x2");
@@ -3284,9 +3291,9 @@ namespace EvdaNia
 			switch (op.Text) {
 				case "++":
 					AsmAdd(" ldd " + GetVarCode(var));
-					AsmAdd(" inc " + GetVarCode(var,1));
-					AsmAdd(" bne *+4");
-					AsmAdd(" inc " + GetVarCode(var));
+					AsmAdd(" addd #1");
+					AsmAdd(" std " + GetVarCode(var));
+					AsmAdd(" subd #1");
 					break;
 				case "--":
 					AsmAdd(" ldd " + GetVarCode(var));
@@ -3325,15 +3332,16 @@ namespace EvdaNia
 						AsmAdd(( (var.Type != Type.Array) ? " ldx " : " leax ") + GetVarCode(var));
 						AsmAdd(" leax d,x");
 						AsmAdd(" ldd ,x");
-						AsmAdd(" inc 1,x");
-						AsmAdd(" bne *+4");
-						AsmAdd(" inc ,x");
+						AsmAdd(" addd #1");
+						AsmAdd(" std ,x");
+						AsmAdd(" subd #1");
 					} else {
 						AsmAdd(( (var.Type != Type.Array) ? " ldx " : " leax ") + GetVarCode(var));
 						AsmAdd(" inc d,x");
 						AsmAdd(" ldb d,x");
 						AsmAdd(" decb");
 						AsmAdd(" clra");
+						AsmAdd(" tstb");
 					}
 					break;
 				case "--":
@@ -3350,6 +3358,7 @@ namespace EvdaNia
 						AsmAdd(" ldb d,x");
 						AsmAdd(" incb");
 						AsmAdd(" clra");
+						AsmAdd(" tstb");
 					}
 					break;
 			}
@@ -3371,6 +3380,7 @@ namespace EvdaNia
 						AsmAdd(" inc d,x");
 						AsmAdd(" ldb d,x");
 						AsmAdd(" clra");
+						AsmAdd(" tstb");
 					}
 					break;
 				case "--":
@@ -3385,6 +3395,7 @@ namespace EvdaNia
 						AsmAdd(" dec d,x");
 						AsmAdd(" ldb d,x");
 						AsmAdd(" clra");
+						AsmAdd(" tstb");
 					}
 					break;
 			}
@@ -4137,7 +4148,7 @@ namespace EvdaNia
 								ifstack.Peek().Status = false;
 						} else {
 							IfCondition f = ifstack.Pop();
-							if (!f.Elif) {
+							if (!f.Elif && ifstack.Peek().Status) {
 								f.Status = (cond != 0);
 								if (cond != 0)
 									f.Elif = true;

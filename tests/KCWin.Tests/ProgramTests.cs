@@ -90,6 +90,17 @@ namespace KCWin.Tests
 		}
 
 		[Fact]
+		public void CaseOfNamesIsIgnoredUnlessC()
+		{
+			string src = "a=1;PRINT A\nL1;GOTO l1\n";
+			var r = Kc.Compile(Kc.NewDir(), src, "/V", "/Y");
+			Assert.Equal(0, r.Code);
+			Assert.Contains("1個の変数を使用しています。", r.Output);
+			r = Kc.Compile(Kc.NewDir(), "a=1;PRINT A\n", "/V", "/C", "/Y");
+			Assert.Contains("2個の変数を使用しています。", r.Output);
+		}
+
+		[Fact]
 		public void WindowsCodePageSourceKeepsGraphicCharacters()
 		{
 			string d = Kc.NewDir();
