@@ -653,7 +653,7 @@ namespace Asm09Library
 					IsContinue = false;
 					Pass2(source);
 				}
-				if (cnt >= maxcnt)
+				if (IsContinue)
 				{
 					IsLastPass = true;
 					Line = -1;
@@ -2003,6 +2003,7 @@ namespace Asm09Library
 		private byte[] Pass2(string[] text)
 		{
 			byte[] binary = new byte[0];
+			int modStart = 0;
 			string spc = new string(' ', 23);
 			Pass++;
 			PC = Start;
@@ -2102,6 +2103,10 @@ namespace Asm09Library
 					continue;
 				}
 				byte[] bin = BinaryGenerate();
+				if (Opecode.ToUpper().Equals("MOD"))
+				{
+					modStart = binary.Length;
+				}
 				if (bin.Length != 0)
 				{
 					Array.Resize(ref binary, binary.Length + bin.Length);
@@ -2112,7 +2117,7 @@ namespace Asm09Library
 					if (IsOs9)
 					{
 						byte[] crc = { 0xff, 0xff, 0xff };
-						foreach (byte bt in binary)
+						foreach (byte bt in binary.Skip(modStart))
 						{
 							CalcCRC(bt, ref crc);
 						}
@@ -2636,7 +2641,7 @@ namespace Asm09Library
 			}
 			if (Opecode.ToUpper().Equals("BSZ") || Opecode.ToUpper().Equals("RMB"))
 			{
-				int val = Calc(Operand);
+				int val = (ushort)Calc(Operand);
 				if (IsOs9 && Opecode.ToUpper().Equals("RMB"))
 				{
 					DC += val;
@@ -3401,7 +3406,7 @@ namespace Asm09Library
 				if (info.Mode.Equals(IndexMode.PCR) && info.Param2.ToUpper().Equals("PCR"))
 				{
 					offset = (ushort)offset - ((ushort)PC + 2);
-					if (c.Equals('>') || IsUndefLabel || (!c.Equals('<') && (offset > 127 || offset < -128)))
+					if (info.offset.Equals(16) || (!info.offset.Equals(8) && (IsUndefLabel || offset > 127 || offset < -128)))
 					{
 						offset -= 1;
 						IsUndefLabel = true;

@@ -70,6 +70,42 @@ namespace KCWin.Tests
 			Assert.Equal(new byte[] { 0x80, 0x0F, 0xE3 }, Os9Crc(bin));
 		}
 
+		[Fact]
+		public void SecondOs9ModuleGetsItsOwnCrc()
+		{
+			var asm = new Asm09Lib();
+			string[] module = { " MOD EEND@,NAME@,$11,$81,ENTRY@,$100", "NAME@ FCS \"T\"", "ENTRY@ RTS", " EMOD", "EEND@ EQU *" };
+			string[] two = module.Select(s => s.Replace("@", "1")).Concat(module.Select(s => s.Replace("@", "2"))).ToArray();
+			Assert.Equal(0, asm.ExecuteOs9(two, out byte[] bin, false, false));
+			Assert.Equal(36, bin.Length);
+			Assert.Equal(new byte[] { 0x80, 0x0F, 0xE3 }, Os9Crc(bin.Skip(18).ToArray()));
+		}
+
+		[Fact]
+		public void PcrOffsetsWithForcedSize()
+		{
+			var asm = new Asm09Lib();
+			asm.Execute(new[] { " ORG $1000", " LEAX <MSG,PCR", "MSG FCB 1,2", " LDX >[MSG,PCR]", " LDX <[NXT,PCR]", "NXT FCB 3", " LEAX >MSG,PCR" }, out byte[] bin);
+			Assert.Equal(new byte[] { 0x30, 0x8C, 0x00, 1, 2, 0xAE, 0x9D, 0xFF, 0xFA, 0xAE, 0x9C, 0x00, 3, 0x30, 0x8D, 0xFF, 0xF2 }, bin);
+		}
+
+		[Fact]
+		public void PassesThatConvergeOnTheLastAllowedOneAreNoError()
+		{
+			var asm = new Asm09Lib();
+			asm.MaxNumberOfAssembly = 2;
+			Assert.Equal(0, asm.Execute(new[] { " NOP" }, out byte[] bin));
+			Assert.Empty(asm.ErrorInformation);
+		}
+
+		[Fact]
+		public void LargeReserveCountsAsUnsigned()
+		{
+			var asm = new Asm09Lib();
+			asm.Execute(new[] { " ORG $1000", " RMB $8000", "NEXT NOP" }, out byte[] bin);
+			Assert.Equal(0x9000, asm.LabelInformation["NEXT"]);
+		}
+
 		// OS-9 の CRC: モジュール全体(CRC を含む)を通すと $800FE3 になる
 		internal static byte[] Os9Crc(byte[] module)
 		{
