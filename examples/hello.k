@@ -1,4 +1,4 @@
-(* KCWin の例: 1 から 10 までの和を表示する *)
+(* KCWin example: prints the sum of 1 to 10 *)
 S=0
 FOR I=1 TO 10
 S=S+I

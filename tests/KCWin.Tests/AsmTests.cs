@@ -33,6 +33,37 @@ namespace KCWin.Tests
 		}
 
 		[Fact]
+		public void BranchesAreShortenedOrLengthenedOnlyWhenOptimizing()
+		{
+			string[] src = { " ORG 0", "loop BRA loop", "LOOP LBRA loop", " BRA FAR", " RMB 200", "FAR NOP" };
+			var asm = new Asm09Lib();
+			Assert.Equal(0, asm.Execute(src, out byte[] bin, true));
+			Assert.Equal(new byte[] { 0x20, 0xFE, 0x20, 0xFC, 0x16, 0x00, 0xC8 }, bin.Take(7).ToArray());
+			Assert.Equal(-2, asm.Execute(src, out bin, false));
+			Assert.Contains(asm.ErrorInformation, e => e.Line == 2 && e.Type == -1 && e.Code == 72);
+			Assert.Contains(asm.ErrorInformation, e => e.Line == 3 && e.Type == -2 && e.Code == 70);
+			Assert.Equal(-2, asm.Execute(src, out bin, true, false));
+			Assert.Contains(asm.ErrorInformation, e => e.Message == "Multiply defined label 'LOOP' has been encountered.");
+		}
+
+		[Fact]
+		public void MacrosConditionalsLibraryAndUndefinedInstructions()
+		{
+			string lib = Kc.NewDir();
+			File.WriteAllText(Path.Combine(lib, "part.asm"), "LIBV FCB $55\n");
+			string[] src = { " ORG $2000", "FLAG EQU 1", ".ADD2 MACRO X", " ADDA #&X", " ADDA #&X", " ENDM", " .ADD2 3", " IF FLAG", " NOP", " ELSE", " SWI", " ENDIF", " LIB part.asm", " CLCA" };
+			var asm = new Asm09Lib();
+			asm.LibraryPath = lib;
+			asm.EnableUndefinedInstructions = false;
+			Assert.Equal(-2, asm.Execute(src, out byte[] bin));
+			Assert.Contains(asm.ErrorInformation, e => e.Message == "Unrecognizable mnemonic has been specified.");
+			asm.EnableUndefinedInstructions = true;
+			Assert.Equal(0, asm.Execute(src, out bin));
+			Assert.Equal(new byte[] { 0x8B, 3, 0x8B, 3, 0x12, 0x55, 0x4E }, bin);
+			Assert.Equal(0x2005, asm.LabelInformation["LIBV"]);
+		}
+
+		[Fact]
 		public void CalcUsesTheLabelsOfTheLastRun()
 		{
 			var asm = new Asm09Lib();
