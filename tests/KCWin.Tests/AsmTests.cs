@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Text;
 using Asm09Library;
 using Xunit;
 
@@ -8,8 +7,6 @@ namespace KCWin.Tests
 {
 	public class AsmTests
 	{
-		static AsmTests() { Encoding.RegisterProvider(CodePagesEncodingProvider.Instance); }
-
 		[Fact]
 		public void ExecuteAssemblesListsAndKeepsLabels()
 		{

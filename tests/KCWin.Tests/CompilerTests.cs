@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using EvdaNia;
 using Xunit;
@@ -9,8 +8,6 @@ namespace KCWin.Tests
 {
 	public class CompilerTests
 	{
-		static CompilerTests() { Encoding.RegisterProvider(CodePagesEncodingProvider.Instance); }
-
 		[Fact]
 		public void ExecuteCompilesWithTheRuntimeLibrary()
 		{

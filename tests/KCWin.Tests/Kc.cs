@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text;
 
 namespace KCWin.Tests
@@ -8,7 +9,9 @@ namespace KCWin.Tests
 	// 利用者と同じく、ビルドした KCWin を引数付きで起動する
 	static class Kc
 	{
-		static Kc() { Encoding.RegisterProvider(CodePagesEncodingProvider.Instance); }
+		// テスト全体で一度、Shift-JIS などのコードページを使えるようにする
+		[ModuleInitializer]
+		internal static void RegisterCodePages() => Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
 		public static string NewDir()
 		{
