@@ -42,6 +42,7 @@ namespace Asm09Library
 		private int CntList;
 		private int CntProc;
 		private int CntMacro;
+		private Stack<string> MacroLocation = new Stack<string>();
 		private int maxcnt = 16;
 		private bool undefined = true;
 		private bool IsOptimize;
@@ -1786,9 +1787,12 @@ namespace Asm09Library
 			}
 			if (++CntMacro > 255)
 			{
+				CntMacro--;
 				AddErrorInfo(ERROR, マクロ不正, AsmMsg.NestingOverflowMacro);
 				return false;
 			}
+			// 展開の PROC を閉じる ENDP で入れ子を1段戻す
+			MacroLocation.Push(location);
 			string[] exptext = MacroTable[Opecode].ToArray();
 			string[] param = Split(Operand, new char[] { ',' });
 			string[] remain;
@@ -1904,6 +1908,7 @@ namespace Asm09Library
 			DC = 0;
 			CntProc = 0;
 			CntMacro = 0;
+			MacroLocation.Clear();
 			IsBegin = true;
 			IsAssemble = true;
 			IsFileErr = false;
@@ -2014,6 +2019,7 @@ namespace Asm09Library
 			CntList = 0;
 			CntProc = 0;
 			CntMacro = 0;
+			MacroLocation.Clear();
 			IsBegin = true;
 			IsAssemble = true;
 			IsFileErr = false;
@@ -2781,6 +2787,11 @@ namespace Asm09Library
 					string[] prog = location.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
 					Array.Resize(ref prog, prog.Length - 1);
 					location = string.Join("&", prog);
+					if (MacroLocation.Count > 0 && MacroLocation.Peek().Equals(location))
+					{
+						MacroLocation.Pop();
+						CntMacro--;
+					}
 				}
 			}
 			return bin;

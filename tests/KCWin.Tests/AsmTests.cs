@@ -58,6 +58,10 @@ namespace KCWin.Tests
 			Assert.Equal(0, asm.Execute(src, out bin));
 			Assert.Equal(new byte[] { 0x8B, 3, 0x8B, 3, 0x12, 0x55, 0x4E }, bin);
 			Assert.Equal(0x2005, asm.LabelInformation["LIBV"]);
+			// 呼び出しの総数ではなく入れ子の深さを数える
+			string[] many = src.Take(6).Concat(Enumerable.Repeat(" .ADD2 1", 300)).ToArray();
+			Assert.Equal(0, asm.Execute(many, out bin));
+			Assert.Equal(1200, bin.Length);
 		}
 
 		[Fact]
