@@ -376,6 +376,7 @@ namespace EvdaNia
 		class Loop {
 			public string Continue = "";
 			public string Break = "";
+			public bool Switch = false;
 			public Loop(string Continue, string Break)
 			{
 				this.Continue = Continue;
@@ -1888,6 +1889,7 @@ namespace EvdaNia
 			SetCase();
 			DefineTable.Clear();
 			MacroTable.Clear();
+			ifstack.Clear();
 			if (PreProcess(KText, FileName, 0) == -2) {
 				AsmText = new string[0];
 				return -2;
@@ -1923,6 +1925,7 @@ namespace EvdaNia
 			SetCase();
 			DefineTable.Clear();
 			MacroTable.Clear();
+			ifstack.Clear();
 			PreProcess(kTexts, path, 0);
 			string[] result = SourceText;
 			if (remove)
@@ -2479,6 +2482,9 @@ namespace EvdaNia
 							case "CONTINUE":
 								if (loopstack.Count == 0 || loopstack.Peek().Continue.Equals(""))
 									throw new KCException(KCMsg.ContinueOutOfLoop, 文法不正);
+								int sw = loopstack.TakeWhile(l => l.Switch).Count();	/* 抜けるSWITCHの値を捨てる */
+								if (sw > 0)
+									AsmAdd(string.Format(" leau {0},u", sw * 2));
 								AsmAdd(" lbra " + loopstack.Peek().Continue);
 								List.MoveNext();
 								break;
@@ -2542,6 +2548,9 @@ namespace EvdaNia
 									if (n > 0)
 										AsmAdd(string.Format(" leas {0},s",n * 2));
 								}
+								int swr = loopstack.Count(l => l.Switch);	/* 抜けるSWITCHの値を捨てる */
+								if (swr > 0)
+									AsmAdd(string.Format(" leau {0},u", swr * 2));
 								AsmAdd(" rts");
 								break;
 							case "END":
@@ -2978,7 +2987,7 @@ namespace EvdaNia
 			string l_default = "";
 			string[] l_case = new string[0];
 			int[] pos = new int[0];
-			loopstack.Push(new Loop(c, l_exit));
+			loopstack.Push(new Loop(c, l_exit) { Switch = true });
 			Operation();
 			AsmAdd(" pshu d");
 			NextStatement();
@@ -3005,9 +3014,15 @@ namespace EvdaNia
 					AsmAdd(" lbra " + l_default);
 					p = List.Pos = List.Pos + 1;
 				}
-				while (!List.IsToken(Type.Null) && !List.IsToken(Type.Keyword, "CASE")
-				       && !List.IsToken(Type.Keyword, "DEFAULT") && !List.IsToken(Type.Keyword, "SWEND"))
+				int nest = 0;	/* 入れ子のSWITCHのCASEは読み飛ばす */
+				while (!List.IsToken(Type.Null) && (nest > 0 || !List.IsToken(Type.Keyword, "CASE")
+				       && !List.IsToken(Type.Keyword, "DEFAULT") && !List.IsToken(Type.Keyword, "SWEND"))) {
+					if (List.IsToken(Type.Keyword, "SWITCH"))
+						nest++;
+					else if (List.IsToken(Type.Keyword, "SWEND"))
+						nest--;
 					List.MoveNext();
+				}
 			}
 			if (l_default.Equals(""))
 				AsmAdd(" lbra " + l_exit);
@@ -4049,6 +4064,7 @@ namespace EvdaNia
 		{
 	    	string s = "";
 	    	int lineno = 0;
+			int ifdepth = ifstack.Count;
 			if (nest > MAX_INCLUDE_NEST)
 				throw new Exception(KCMsg.IncludeNestingOverflow);
 	    	for (int i = 0; i < ktext.Length; i++) {
@@ -4330,6 +4346,12 @@ namespace EvdaNia
 					s = "";
 				}
     		}
+			if (ifstack.Count > ifdepth) {	/* このファイルで閉じていない#if */
+				TextAdd(ktext[ktext.Length-1], filename, lineno);
+				ErrAdd(Text.Length-1, 条件コンパイル不正, -2, KCMsg.ConditionalIfWithoutEnd);
+				while (ifstack.Count > ifdepth)
+					ifstack.Pop();
+			}
 			return GetErrStatus();
 		}
 		

@@ -114,6 +114,15 @@ namespace EvdaNia {
         }
         
         /// <summary>
+        ///   Pesquisa uma cadeia de caracteres localizada semelhante a #IF has appeared without #ENDIF..
+        /// </summary>
+        internal static string ConditionalIfWithoutEnd {
+            get {
+                return ResourceManager.GetString("ConditionalIfWithoutEnd", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Pesquisa uma cadeia de caracteres localizada semelhante a Constant definition lvalue must be variable or array element..
         /// </summary>
         internal static string ConstSyntaxError {

@@ -17,6 +17,11 @@ namespace KCWin.Tests
 			Assert.Contains(asm, s => s.StartsWith(" lbsr _muls"));
 			Assert.Contains(asm, s => s.StartsWith("_muls"));
 			Assert.Equal("_end equ _work+0 _Line=000000", asm[asm.Length - 1]);
+			// #endif のない #if はエラーになり、同じインスタンスの次のコンパイルに残らない
+			Assert.Equal(-2, kc.Execute(new[] { "#if 0", "A=1" }, "t.k", out asm, true));
+			Assert.Contains(kc.ErrorInformation, e => e.Message == "#IF has appeared without #ENDIF.");
+			Assert.Equal(0, kc.Execute(new[] { "B=2" }, "t.k", out asm, true));
+			Assert.Contains(asm, s => s.StartsWith(" std "));
 		}
 
 		[Fact]
@@ -48,6 +53,12 @@ namespace KCWin.Tests
 			string a = Compile("DIM A,B\nWHILE A<9;SWITCH B;CASE 1;A=9;SWEND;BREAK;WEND", true);
 			string wend = Regex.Match(a, @"lbge (_l\d+)").Groups[1].Value;
 			Assert.Contains(" leau 2,u\n lbra " + wend + "\n", a);
+			// CASE の中の CONTINUE と RETURN も、入れ子の SWITCH の値をすべて捨てる
+			a = Compile("DIM A,B\nWHILE A<9;SWITCH B;CASE 1;SWITCH A;CASE 2;CONTINUE;SWEND;CASE 3;A=3;SWEND;WEND\nSUB;SWITCH A;CASE 1;RETURN;SWEND;RETURN", true);
+			string loop = Regex.Match(a, @"(_l\d+) equ \*").Groups[1].Value;
+			Assert.Contains(" leau 4,u\n lbra " + loop + "\n", a);
+			Assert.Contains(" leau 2,u\n rts", a);
+			Assert.Equal(4, Regex.Matches(a, " subd ,u\n lbeq").Count);
 		}
 
 		[Fact]
