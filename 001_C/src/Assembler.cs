@@ -1525,7 +1525,7 @@ namespace Asm09Library
 			Opecode = "";
 			Operand = "";
 			Comment = "";
-			if (text.Trim().Equals("") || text.StartsWith("*") || text.Trim().Trim().StartsWith(";"))
+			if (text.Trim().Equals("") || text.StartsWith("*") || text.Trim().StartsWith(";"))
 			{
 				Comment = text;
 				return;
@@ -1822,7 +1822,7 @@ namespace Asm09Library
 				}
 			}
 			remain = new string[text.Length - Line - 1];
-			System.Array.Copy(text, Line + 1, remain, 0, text.Length - Line - 1);
+			Array.Copy(text, Line + 1, remain, 0, text.Length - Line - 1);
 			Array.Resize(ref text, text.Length + exptext.Length - 1);
 			Array.Copy(exptext, 0, text, Line, exptext.Length);
 			Array.Copy(remain, 0, text, Line + exptext.Length, remain.Length);
@@ -2821,11 +2821,11 @@ namespace Asm09Library
 					Output1Byte(ref bin, val);
 					break;
 				case Addressing.Index:
-					Output1Byte(ref bin, code + インデックス不正);
+					Output1Byte(ref bin, code + 0x20);
 					OutputPostBytes(ref bin);
 					break;
 				case Addressing.ExtInDirect:
-					Output1Byte(ref bin, code + インデックス不正);
+					Output1Byte(ref bin, code + 0x20);
 					val = Calc(Operand[0].Equals('[') ?
 						Operand.Substring(1, Operand.Length - 2) : Operand.Substring(2, Operand.Length - 3));
 					Output1Byte(ref bin, 0x9F);
@@ -3011,11 +3011,11 @@ namespace Asm09Library
 					Output1Byte(ref bin, val);
 					break;
 				case Addressing.Index:
-					Output1Byte(ref bin, code + インデックス不正);
+					Output1Byte(ref bin, code + 0x20);
 					OutputPostBytes(ref bin);
 					break;
 				case Addressing.ExtInDirect:
-					Output1Byte(ref bin, code + インデックス不正);
+					Output1Byte(ref bin, code + 0x20);
 					val = Calc(Operand[0].Equals('[') ?
 						Operand.Substring(1, Operand.Length - 2) : Operand.Substring(2, Operand.Length - 3));
 					Output1Byte(ref bin, 0x9F);
@@ -3628,7 +3628,7 @@ namespace Asm09Library
 						else
 						{
 							AsmList.Add((Line + 1).ToString("D5") + "               "
-								+ ((short)0).ToString("X4") + "    " + asmline);
+								+ 0.ToString("X4") + "    " + asmline);
 						}
 						return;
 					}
