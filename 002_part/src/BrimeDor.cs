@@ -123,7 +123,7 @@ namespace EvdaNia
 		        }
 				if (GetType() != obj.GetType())
 		        {
-					throw new ArgumentException(EvdaNia.KCMsg.TypeUnmatch, obj.GetType().ToString());
+					throw new ArgumentException(KCMsg.TypeUnmatch, obj.GetType().ToString());
 				}
 		        return CompareTo((Token)obj);
 			}
@@ -312,7 +312,7 @@ namespace EvdaNia
 				get { return base[ignoreCase ? key.ToUpper() : key];}
 				set {base[ignoreCase ? key.ToUpper() : key] = value;}
 			}
-			public void Add(string key, T2 value) {base.Add(ignoreCase ? key.ToUpper() : key, value);}
+			public new void Add(string key, T2 value) {base.Add(ignoreCase ? key.ToUpper() : key, value);}
 			public new bool ContainsKey(string key) {return base.ContainsKey(ignoreCase ? key.ToUpper() : key);}
 			public new bool Remove(string key) {return base.Remove(ignoreCase ? key.ToUpper() : key);}
 		}
@@ -1890,21 +1890,21 @@ namespace EvdaNia
 			DefineTable.Clear();
 			MacroTable.Clear();
 			ifstack.Clear();
-			if (PreProcess(KText, FileName, 0) == -2) {
+			if (PreProcess(KText, FileName, 0) == ERROR) {
 				AsmText = new string[0];
-				return -2;
+				return ERROR;
 			}
-			if (LexAnalysis(Text) == -2) {
+			if (LexAnalysis(Text) == ERROR) {
 				AsmText = new string[0];
-				return -2;
+				return ERROR;
 			}
-			if (SetTables() == -2) {
+			if (SetTables() == ERROR) {
 				AsmText = new string[0];
-				return -2;
+				return ERROR;
 			}
-			if (Parse() == -2) {
+			if (Parse() == ERROR) {
 				AsmText = new string[0];
-				return -2;
+				return ERROR;
 			}
 			if (optimize)
 				AsmText = Optimize();
@@ -2035,12 +2035,12 @@ namespace EvdaNia
 		{
 			int result = 0;
 			foreach (ErrorInfo e in Err) {
-				if (e.Type == -2) {
-					result = -2;
+				if (e.Type == ERROR) {
+					result = ERROR;
 					break;
 				}
-				else if (e.Type == -1 && result == 0)
-					result = -1;
+				else if (e.Type == WARNING && result == 0)
+					result = WARNING;
 			}
 			return result;
 		}
@@ -2250,7 +2250,7 @@ namespace EvdaNia
 		{
 			if (line < 0 || line >= AsmText.Length)
 				return false;
-			return Regex.IsMatch(AsmText[line], pattern + " _Line=\\d{6}");
+			return Regex.IsMatch(AsmText[line], pattern + " " + ASMMSG + "\\d{6}");
 		}
 		int Parse()
 		{
@@ -2259,10 +2259,10 @@ namespace EvdaNia
 			asmout = true;
 			if (isv2)
 				CheckLocation();
-			AsmAdd(" setdp $"+((short)dp).ToString("x4").Substring(0,2),0);
+			AsmAdd(" setdp $"+dp.ToString("x4").Substring(0,2),0);
 			AsmAdd(" org $"+((short)start).ToString("x4"),0);
 			AsmAdd(" pshs cc,a,b,dp,x,y,u",0);
-			AsmAdd(" lda #$"+((short)dp).ToString("x4").Substring(0,2),0);
+			AsmAdd(" lda #$"+dp.ToString("x4").Substring(0,2),0);
 			AsmAdd(" tfr a,dp",0);
 			AsmAdd(" ldu #$" + ((short)stack).ToString("x4"),0);
 			AsmAdd(" sts <$" + ((short)(dp+254)).ToString("x4"),0);
@@ -2281,7 +2281,7 @@ namespace EvdaNia
 				AsmText[AsmText.Length - 1] = s;
 			}
 			
-			AsmAdd(string.Format("_work equ *"),0);
+			AsmAdd("_work equ *",0);
 			SetArray();
 			AsmAdd(string.Format("_end equ _work+{0}",arraypos),0);
 			return GetErrStatus();
@@ -2297,7 +2297,7 @@ namespace EvdaNia
 					Token t1 = List.NextToken();
 					List.MoveNext();
 					if (!location.Equals("") || level != 0)
-						ErrAdd(t1.Line, 文法不正, -2, string.Format(KCMsg.IllegalFunctionLocation, t1.Text));
+						ErrAdd(t1.Line, 文法不正, ERROR, string.Format(KCMsg.IllegalFunctionLocation, t1.Text));
 					location = t1.Text;
 					localno = 0;
 					parameterno = 0;
@@ -2307,9 +2307,9 @@ namespace EvdaNia
 					Token t2 = List.NextToken();
 					List.MoveNext();
 					if (t2.Type != Type.Label)
-						ErrAdd(t2.Line, 文法不正, -2, string.Format(KCMsg.GotoSyntaxError, t2.Text));
+						ErrAdd(t2.Line, 文法不正, ERROR, string.Format(KCMsg.GotoSyntaxError, t2.Text));
 					else if (!location.Equals(LabelTable[t2.Text]))
-						ErrAdd(t2.Line, 文法不正, -2, KCMsg.GotoOutLocation);
+						ErrAdd(t2.Line, 文法不正, ERROR, KCMsg.GotoOutLocation);
 				}
 				if (List.IsToken(Type.Keyword, "END FUNCTION"))
 					location = "";
@@ -2618,7 +2618,7 @@ namespace EvdaNia
 					i = List[List.Count()-1].Line;
 				else
 					i = List.Current().Line;
-				ErrAdd(i, e.Code, -2, e.Message);
+				ErrAdd(i, e.Code, ERROR, e.Message);
 				NextStatement();
 			}
 		}
@@ -2818,7 +2818,7 @@ namespace EvdaNia
 				}
 			}
 			if (List.IsToken(Type.Null)) {
-				ErrAdd(line, 文法不正, -2, KCMsg.IfWithoutFi);
+				ErrAdd(line, 文法不正, ERROR, KCMsg.IfWithoutFi);
 				return;
 			} else
 			AsmAdd((!curif ? l_if_n : l_if_e) + " equ *");
@@ -2857,7 +2857,7 @@ namespace EvdaNia
 				Statement();
 			}
 			if (List.IsToken(Type.Null)) {
-				ErrAdd(line, 文法不正, -2, KCMsg.ForWithoutNext);
+				ErrAdd(line, 文法不正, ERROR, KCMsg.ForWithoutNext);
 				return;
 			}
 			List.MoveNext();
@@ -2909,7 +2909,7 @@ namespace EvdaNia
 			}
 			loopstack.Pop();
 			if (List.IsToken(Type.Null)) {
-				ErrAdd(line, 文法不正, -2, KCMsg.ForWithoutNext);
+				ErrAdd(line, 文法不正, ERROR, KCMsg.ForWithoutNext);
 				return;
 			}
 			AsmAdd(l_skip + " equ *");
@@ -2945,7 +2945,7 @@ namespace EvdaNia
 			}
 			loopstack.Pop();
 			if (List.IsToken(Type.Null)) {
-				ErrAdd(line, 文法不正, -2, KCMsg.WhileWithoutWend);
+				ErrAdd(line, 文法不正, ERROR, KCMsg.WhileWithoutWend);
 				return;
 			} else
 			List.MoveNext();
@@ -2966,7 +2966,7 @@ namespace EvdaNia
 			}
 			loopstack.Pop();
 			if (List.IsToken(Type.Null)) {
-				ErrAdd(line, 文法不正, -2, KCMsg.RepeatWithoutUntil);
+				ErrAdd(line, 文法不正, ERROR, KCMsg.RepeatWithoutUntil);
 				return;
 			} else
 			List.MoveNext();
@@ -3028,7 +3028,7 @@ namespace EvdaNia
 				AsmAdd(" lbra " + l_exit);
 			if (List.IsToken(Type.Null)) {
 				loopstack.Pop();
-				ErrAdd(line, 文法不正, -2, KCMsg.SwitchWithoutSwend);
+				ErrAdd(line, 文法不正, ERROR, KCMsg.SwitchWithoutSwend);
 				return;
 			} else
 			List.MoveNext();
@@ -3786,7 +3786,7 @@ namespace EvdaNia
 		{
 			if (asmout) {
 				Array.Resize(ref AsmText, AsmText.Length+1);
-				AsmText[AsmText.Length-1] = text + " _Line=" + line.ToString("d6");
+				AsmText[AsmText.Length-1] = text + " " + ASMMSG + line.ToString("d6");
 			}
 		}
 		int SetTables()
@@ -3808,12 +3808,12 @@ namespace EvdaNia
 			while (List.Pos < List.Count()) {
 				if (List.IsToken(Type.Character)) { 
 			    	if (List.Current().Text.Length > (!isv2?1:2))
-			    		ErrAdd(List.Current().Line, 文法不正, -1, string.Format(KCMsg.CharacterLiteralWrongLength, List.Current().Text));
+			    		ErrAdd(List.Current().Line, 文法不正, WARNING, string.Format(KCMsg.CharacterLiteralWrongLength, List.Current().Text));
 				}
 				if (List.IsToken(Type.Keyword, "FUNCTION")) {
 					List.MoveNext();
 					if (!List.IsToken(Type.Identifier))
-						ErrAdd(List.Current().Line, 文法不正, -2, string.Format(KCMsg.FunctionSyntaxError, List.Current().Text));
+						ErrAdd(List.Current().Line, 文法不正, ERROR, string.Format(KCMsg.FunctionSyntaxError, List.Current().Text));
 					List.Current().Type = Type.Function;
 					if (CheckIdentifier(List.Current()))
 						FunctionTable.Add(List.Current().Text, 0);
@@ -3904,7 +3904,7 @@ namespace EvdaNia
 					    || (bracket.Type == Type.LBracket && List.NextToken().Type != Type.RBracket)))
 						throw new KCException(string.Format(KCMsg.FunctionSyntaxError, List.NextToken().Text), 文法不正);
 				} catch( KCException e ) {
-					ErrAdd(List.Current().Line, e.Code, -2, e.Message);
+					ErrAdd(List.Current().Line, e.Code, ERROR, e.Message);
 				}
 				while (!List.IsToken(Type.Eol) && !List.IsToken(Type.SemiColon) && !List.IsToken(Type.Comma)
 				       && (bracket.Type == Type.LParen && !List.IsToken(Type.RParen)
@@ -3934,7 +3934,7 @@ namespace EvdaNia
 					if (!List.IsToken(Type.Eol) && !List.IsToken(Type.SemiColon) && !List.IsToken(Type.Comma))
 						throw new KCException(string.Format(KCMsg.ConstSyntaxError, List.Current().Text), 文法不正);
 				} catch( KCException e ) {
-					ErrAdd(List.Current().Line, e.Code, -2, e.Message);
+					ErrAdd(List.Current().Line, e.Code, ERROR, e.Message);
 				}
 				while (!List.IsToken(Type.Eol) && !List.IsToken(Type.SemiColon) && !List.IsToken(Type.Comma))
 					List.MoveNext();
@@ -3957,7 +3957,7 @@ namespace EvdaNia
 							                  global ? globalno++ * 2 : localno++);
 						}
 						if (globalno >= 128)
-							ErrAdd(List.Current().Line, 変数不正, -2, string.Format(KCMsg.TooMuchVariables, List.Current().Text));
+							ErrAdd(List.Current().Line, 変数不正, ERROR, string.Format(KCMsg.TooMuchVariables, List.Current().Text));
 						List.MoveNext();
 						/* 変数初期化 */
 						if (List.IsToken(Type.Equal)) {
@@ -3984,7 +3984,7 @@ namespace EvdaNia
 							throw new KCException(string.Format(KCMsg.WrongDeclareVariable, List.Current().Text), 文法不正);
 					}
 				} catch (KCException e) {
-					ErrAdd(List.Current().Line, e.Code, -2, e.Message);
+					ErrAdd(List.Current().Line, e.Code, ERROR, e.Message);
 				}
 				while( !List.IsToken(Type.Eol) && !List.IsToken(Type.SemiColon) && !List.IsToken(Type.Comma))
 					List.MoveNext();
@@ -3995,14 +3995,14 @@ namespace EvdaNia
 		{
 			if (token.Type == Type.Function || token.Type == Type.Constant || token.Type == Type.Label) {
 				if (VariableTable.ContainsKey(token.Text)) {
-					ErrAdd(token.Line, 変数重複定義, -2, string.Format(KCMsg.SameNameVariableExists, token.Text));
+					ErrAdd(token.Line, 変数重複定義, ERROR, string.Format(KCMsg.SameNameVariableExists, token.Text));
 					return false;
 				}
 				if (LabelTable.ContainsKey(token.Text)
 				    || ConstantTable.ContainsKey(token.Text)
 				    || FunctionTable.ContainsKey(token.Text))
 				{
-					ErrAdd(token.Line, ラベル重複定義, -2, string.Format(KCMsg.MultiplyDefinedLabel, token.Text));
+					ErrAdd(token.Line, ラベル重複定義, ERROR, string.Format(KCMsg.MultiplyDefinedLabel, token.Text));
 					return false;
 				}
 			} else if (token.Type == Type.Variable || (token.Type == Type.Array && location.Equals(""))) {
@@ -4010,18 +4010,18 @@ namespace EvdaNia
 				    || ConstantTable.ContainsKey(token.Text)
 				    || FunctionTable.ContainsKey(token.Text))
 				{
-					ErrAdd(token.Line, ラベル重複定義, -2, string.Format(KCMsg.MultiplyDefinedLabel, token.Text));
+					ErrAdd(token.Line, ラベル重複定義, ERROR, string.Format(KCMsg.MultiplyDefinedLabel, token.Text));
 					return false;
 				}
 				if (VariableTable.ContainsKey(token.Text)) {
-					ErrAdd(token.Line, 変数重複定義, -2, string.Format(KCMsg.SameNameVariableExists, token.Text));
+					ErrAdd(token.Line, 変数重複定義, ERROR, string.Format(KCMsg.SameNameVariableExists, token.Text));
 					return false;
 				}
 			} else {
 				if (VariableTable.ContainsKey(location + "." + token.Text)
 				    || VariableTable.ContainsKey(location + "%" + token.Text))
 				{
-					ErrAdd(token.Line, 変数重複定義, -2, string.Format(KCMsg.SameNameVariableExists, token.Text));
+					ErrAdd(token.Line, 変数重複定義, ERROR, string.Format(KCMsg.SameNameVariableExists, token.Text));
 					return false;
 				}
 			}
@@ -4052,11 +4052,11 @@ namespace EvdaNia
 				List.Current().Type = Type.Label;
 			} else {
 				if (isv2)
-					ErrAdd(List.Current().Line, 変数不正, -1, string.Format(KCMsg.UndeclaredVariable, List.Current().Text));
+					ErrAdd(List.Current().Line, 変数不正, WARNING, string.Format(KCMsg.UndeclaredVariable, List.Current().Text));
 				VariableTable.Add(List.Current().Text, globalno++ * 2);
 				List.Current().Type = Type.Variable;
 				if (globalno >= 128)
-					ErrAdd(List.Current().Line, 変数不正, -2, string.Format(KCMsg.TooMuchVariables, List.Current().Text));
+					ErrAdd(List.Current().Line, 変数不正, ERROR, string.Format(KCMsg.TooMuchVariables, List.Current().Text));
 			}
 		}
 
@@ -4077,7 +4077,7 @@ namespace EvdaNia
 						stat = Define(stat);
 				} catch (KCException e) {
 					TextAdd(s, filename, lineno);
-					ErrAdd(Text.Length-1, e.Code, -2, e.Message);
+					ErrAdd(Text.Length-1, e.Code, ERROR, e.Message);
 					s = "";
 					continue;
 				}
@@ -4094,7 +4094,7 @@ namespace EvdaNia
 							throw new KCException(string.Format(KCMsg.ExpressionSyntaxError, stat.Current().Text), 条件コンパイル不正);
 					} catch (Exception e) {
 						TextAdd(s, filename, lineno);
-						ErrAdd(Text.Length-1, 条件コンパイル不正, -2, e.Message);
+						ErrAdd(Text.Length-1, 条件コンパイル不正, ERROR, e.Message);
 						cond = 0;
 					}
 					if (ifstack.Count == 0 || ifstack.Peek().Status) {
@@ -4112,13 +4112,13 @@ namespace EvdaNia
 					Token id = stat.Current();
 					if (id.Type != Type.Identifier) {
 						TextAdd(s, filename, lineno);
-						ErrAdd(Text.Length-1, 条件コンパイル不正, -2, string.Format(KCMsg.ConditionalIfSyntaxError, id.Text));
+						ErrAdd(Text.Length-1, 条件コンパイル不正, ERROR, string.Format(KCMsg.ConditionalIfSyntaxError, id.Text));
 						s = "";
 						continue;
 					}
 					if (stat.NextToken().Type != Type.Eol) {
 						TextAdd(s, filename, lineno);
-						ErrAdd(Text.Length-1, 条件コンパイル不正, -2, string.Format(KCMsg.ConditionalIfSyntaxError, stat.NextToken().Text));
+						ErrAdd(Text.Length-1, 条件コンパイル不正, ERROR, string.Format(KCMsg.ConditionalIfSyntaxError, stat.NextToken().Text));
 						s = "";
 						continue;
 					}
@@ -4139,7 +4139,7 @@ namespace EvdaNia
 				} else if (stat.IsToken(Type.If, "#elif")) {
 					if (ifstack.Count == 0 || ifstack.Peek().Else) {
 						TextAdd(s, filename, lineno);
-						ErrAdd(Text.Length-1, 条件コンパイル不正, -2, KCMsg.ElifWithoutConditionalIf);
+						ErrAdd(Text.Length-1, 条件コンパイル不正, ERROR, KCMsg.ElifWithoutConditionalIf);
 						s = "";
 					} else {
 						int cond = 0;
@@ -4152,7 +4152,7 @@ namespace EvdaNia
 								throw new KCException(string.Format(KCMsg.ExpressionSyntaxError, stat.Current().Text), 条件コンパイル不正);
 						} catch (Exception e) {
 							TextAdd(s, filename, lineno);
-							ErrAdd(Text.Length-1, 条件コンパイル不正, -2, e.Message);
+							ErrAdd(Text.Length-1, 条件コンパイル不正, ERROR, e.Message);
 							cond = 0;
 						}
 						if (ifstack.Count == 1) {
@@ -4177,7 +4177,7 @@ namespace EvdaNia
 				} else if (stat.IsToken(Type.If, "#else")) {
 					if (ifstack.Count == 0 || ifstack.Peek().Else) {
 						TextAdd(s, filename, lineno);
-						ErrAdd(Text.Length-1, 条件コンパイル不正, -2, KCMsg.ElseWithoutConditionalIf);
+						ErrAdd(Text.Length-1, 条件コンパイル不正, ERROR, KCMsg.ElseWithoutConditionalIf);
 						s = "";
 					} else {
 						if (ifstack.Count == 1) {
@@ -4196,7 +4196,7 @@ namespace EvdaNia
 				} else if (stat.IsToken(Type.If, "#endif")) {
 					if (ifstack.Count == 0) {
 						TextAdd(s, filename, lineno);
-						ErrAdd(Text.Length-1, 条件コンパイル不正, -2, KCMsg.EndWithoutConditionalIf);
+						ErrAdd(Text.Length-1, 条件コンパイル不正, ERROR, KCMsg.EndWithoutConditionalIf);
 						s = "";
 					} else {
 						ifstack.Pop();
@@ -4210,7 +4210,7 @@ namespace EvdaNia
 							stat.MoveNext();
 							if (!stat.IsToken(Type.Identifier)) {
 								TextAdd(s, filename, lineno);
-								ErrAdd(Text.Length-1, 文法不正, -2, KCMsg.DefineSyntaxError);
+								ErrAdd(Text.Length-1, 文法不正, ERROR, KCMsg.DefineSyntaxError);
 								s = "";
 								continue;
 							}
@@ -4224,7 +4224,7 @@ namespace EvdaNia
 								while (stat.IsToken(Type.Identifier)) {
 									if (param.ContainsKey(stat.Current().Text)) {
 										TextAdd(s, filename, lineno);
-										ErrAdd(Text.Length-1, 文法不正, -2, string.Format(KCMsg.MultiplyDefineParams, stat.Current().Text));
+										ErrAdd(Text.Length-1, 文法不正, ERROR, string.Format(KCMsg.MultiplyDefineParams, stat.Current().Text));
 										err = true;
 										break;
 									} else {
@@ -4241,7 +4241,7 @@ namespace EvdaNia
 								}
 								if (!stat.IsToken(Type.RParen)) {
 									TextAdd(s, filename, lineno);
-									ErrAdd(Text.Length-1, 文法不正, -2, KCMsg.DefineSyntaxError);
+									ErrAdd(Text.Length-1, 文法不正, ERROR, KCMsg.DefineSyntaxError);
 									s = "";
 									continue;
 								}
@@ -4266,7 +4266,7 @@ namespace EvdaNia
 									if (def.IsToken(Type.Sharp, "##")
 									    || (def[def.Count()-1].Type == Type.Sharp && def[def.Count()-1].Text.Equals("##"))) {
 										TextAdd(s, filename, lineno);
-										ErrAdd(Text.Length-1, マクロ不正, -2, KCMsg.DefineSharp2Error);
+										ErrAdd(Text.Length-1, マクロ不正, ERROR, KCMsg.DefineSharp2Error);
 										break;
 									}
 								}
@@ -4278,7 +4278,7 @@ namespace EvdaNia
 								    && def.NextToken().Type != Type.MacroParameter)
 								{
 									TextAdd(s, filename, lineno);
-									ErrAdd(Text.Length-1, マクロ不正, -2, KCMsg.DefineSharpError);
+									ErrAdd(Text.Length-1, マクロ不正, ERROR, KCMsg.DefineSharpError);
 									break;
 								}
 							}
@@ -4289,7 +4289,7 @@ namespace EvdaNia
 							stat.MoveNext();
 							if (!stat.IsToken(Type.Identifier)) {
 								TextAdd(s, filename, lineno);
-								ErrAdd(Text.Length-1, 文法不正, -2, KCMsg.DefineSyntaxError);
+								ErrAdd(Text.Length-1, 文法不正, ERROR, KCMsg.DefineSyntaxError);
 								s = "";
 								continue;
 							}
@@ -4318,7 +4318,7 @@ namespace EvdaNia
 										stat.MoveNext();
 								} catch (KCException e) {
 									TextAdd(s, filename, lineno);
-									ErrAdd(Text.Length-1, e.Code, -2, e.Message);
+									ErrAdd(Text.Length-1, e.Code, ERROR, e.Message);
 									break;
 								}
 							}
@@ -4333,8 +4333,8 @@ namespace EvdaNia
 									PreProcess(ntext, path, ++nest);
 								} catch (Exception e) {
 									TextAdd(s, filename, lineno);
-									ErrAdd(Text.Length-1, ファイル不正, -2, e.Message);
-									return -2;
+									ErrAdd(Text.Length-1, ファイル不正, ERROR, e.Message);
+									return ERROR;
 								}
 								s = "";
 								continue;
@@ -4348,7 +4348,7 @@ namespace EvdaNia
     		}
 			if (ifstack.Count > ifdepth) {	/* このファイルで閉じていない#if */
 				TextAdd(ktext[ktext.Length-1], filename, lineno);
-				ErrAdd(Text.Length-1, 条件コンパイル不正, -2, KCMsg.ConditionalIfWithoutEnd);
+				ErrAdd(Text.Length-1, 条件コンパイル不正, ERROR, KCMsg.ConditionalIfWithoutEnd);
 				while (ifstack.Count > ifdepth)
 					ifstack.Pop();
 			}
@@ -4358,12 +4358,9 @@ namespace EvdaNia
 		/* マクロ定義行の展開 */
 		Tokens Define(Tokens list)
 		{
-			List<string> applylist = new List<string>();
-			List<string> applyIdlist = new List<string>();
-			List<string> applyStrlist = new List<string>();
-			applylist = CreateApplyList();
-			applyIdlist = CreateApplyList(Type.Sharp, "##");
-			applyStrlist = CreateApplyList(Type.Sharp, "#");
+			List<string> applylist = CreateApplyList();
+			List<string> applyIdlist = CreateApplyList(Type.Sharp, "##");
+			List<string> applyStrlist = CreateApplyList(Type.Sharp, "#");
 			
 			applylist.RemoveAll(key => applyIdlist.Contains(key));
 			applylist.RemoveAll(key => applyStrlist.Contains(key));
