@@ -631,7 +631,7 @@ namespace Asm09Library
 		private int _Execute(string[] source, out byte[] binary, bool optimize, bool kanji, bool os9, bool iscase, bool remove)
 		{
 			byte[] bin = new byte[0];
-			int err = 0;
+			int err = MESSAGE;
 			int cnt = 0;
 			IsOptimize = optimize;
 			IsContinue = true;

@@ -2033,13 +2033,13 @@ namespace EvdaNia
 		/* エラーステータス取得 */
 		int GetErrStatus()
 		{
-			int result = 0;
+			int result = NORMAL;
 			foreach (ErrorInfo e in Err) {
 				if (e.Type == ERROR) {
 					result = ERROR;
 					break;
 				}
-				else if (e.Type == WARNING && result == 0)
+				else if (e.Type == WARNING && result == NORMAL)
 					result = WARNING;
 			}
 			return result;
