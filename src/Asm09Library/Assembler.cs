@@ -41,7 +41,6 @@ namespace Asm09Library
 		private int CntIf;
 		private int CntList;
 		private int CntProc;
-		private int CntMacro;
 		private Stack<string> MacroLocation = new Stack<string>();
 		private int maxcnt = 16;
 		private bool undefined = true;
@@ -1785,9 +1784,8 @@ namespace Asm09Library
 			{
 				return false;
 			}
-			if (++CntMacro > 255)
+			if (MacroLocation.Count >= 255)
 			{
-				CntMacro--;
 				AddErrorInfo(ERROR, マクロ不正, AsmMsg.NestingOverflowMacro);
 				return false;
 			}
@@ -1907,7 +1905,6 @@ namespace Asm09Library
 			CntIf = 0;
 			DC = 0;
 			CntProc = 0;
-			CntMacro = 0;
 			MacroLocation.Clear();
 			IsBegin = true;
 			IsAssemble = true;
@@ -2018,7 +2015,6 @@ namespace Asm09Library
 			DC = 0;
 			CntList = 0;
 			CntProc = 0;
-			CntMacro = 0;
 			MacroLocation.Clear();
 			IsBegin = true;
 			IsAssemble = true;
@@ -2790,7 +2786,6 @@ namespace Asm09Library
 					if (MacroLocation.Count > 0 && MacroLocation.Peek().Equals(location))
 					{
 						MacroLocation.Pop();
-						CntMacro--;
 					}
 				}
 			}
