@@ -1283,7 +1283,7 @@ namespace Asm09Library
 		/// <returns>バイナリ配列</returns>
 		public byte[] ReadMotorolaS(string textFile, ref int start, ref int entry, ref string header)
 		{
-			StreamReader sr = new StreamReader(textFile, Encoding.GetEncoding("shift_jis"));
+			using StreamReader sr = new StreamReader(textFile, Encoding.GetEncoding("shift_jis"));
 			byte[] bin = new byte[0];
 			string line;
 			int pos = 0;
@@ -1373,7 +1373,7 @@ namespace Asm09Library
 		/// <param name="header">ヘッダー</param>
 		public void WriteMotorolaS(string textFile, byte[] binary, int start, int entry, string header)
 		{
-			StreamWriter sw = new StreamWriter(textFile, false, Encoding.GetEncoding("shift_jis"));
+			using StreamWriter sw = new StreamWriter(textFile, false, Encoding.GetEncoding("shift_jis"));
 			int pos = 0;
 			int i;
 			int n = 0;
@@ -2227,7 +2227,7 @@ namespace Asm09Library
 				Array.Resize(ref StkIf, CntIf + 1);
 				StkIf[CntIf] = new StackIf();
 				IsCond = true;
-				if (!(Calc(Operand) != 0 || !StkIf[CntIf - 1].IsAssemble) || IsUndefLabel)
+				if (!(Calc(Operand) != 0 || !StkIf[CntIf - 1].IsAssemble) || (IsUndefLabel && StkIf[CntIf - 1].IsAssemble))
 				{
 					IsAssemble = true;
 					StkIf[CntIf].IsAssemble = true;
@@ -2245,7 +2245,7 @@ namespace Asm09Library
 				Array.Resize(ref StkIf, CntIf + 1);
 				StkIf[CntIf] = new StackIf();
 				IsCond = true;
-				if (!(Calc(Operand) >= 0 || !StkIf[CntIf - 1].IsAssemble) || IsUndefLabel)
+				if (!(Calc(Operand) >= 0 || !StkIf[CntIf - 1].IsAssemble) || (IsUndefLabel && StkIf[CntIf - 1].IsAssemble))
 				{
 					IsAssemble = true;
 					StkIf[CntIf].IsAssemble = true;
@@ -2263,7 +2263,7 @@ namespace Asm09Library
 				Array.Resize(ref StkIf, CntIf + 1);
 				StkIf[CntIf] = new StackIf();
 				IsCond = true;
-				if (!(Calc(Operand) > 0 || !StkIf[CntIf - 1].IsAssemble) || IsUndefLabel)
+				if (!(Calc(Operand) > 0 || !StkIf[CntIf - 1].IsAssemble) || (IsUndefLabel && StkIf[CntIf - 1].IsAssemble))
 				{
 					IsAssemble = true;
 					StkIf[CntIf].IsAssemble = true;
@@ -2281,7 +2281,7 @@ namespace Asm09Library
 				Array.Resize(ref StkIf, CntIf + 1);
 				StkIf[CntIf] = new StackIf();
 				IsCond = true;
-				if (!(Calc(Operand) <= 0 || !StkIf[CntIf - 1].IsAssemble) || IsUndefLabel)
+				if (!(Calc(Operand) <= 0 || !StkIf[CntIf - 1].IsAssemble) || (IsUndefLabel && StkIf[CntIf - 1].IsAssemble))
 				{
 					IsAssemble = true;
 					StkIf[CntIf].IsAssemble = true;
@@ -2299,7 +2299,7 @@ namespace Asm09Library
 				Array.Resize(ref StkIf, CntIf + 1);
 				StkIf[CntIf] = new StackIf();
 				IsCond = true;
-				if (!(Calc(Operand) < 0 || !StkIf[CntIf - 1].IsAssemble) || IsUndefLabel)
+				if (!(Calc(Operand) < 0 || !StkIf[CntIf - 1].IsAssemble) || (IsUndefLabel && StkIf[CntIf - 1].IsAssemble))
 				{
 					IsAssemble = true;
 					StkIf[CntIf].IsAssemble = true;
@@ -2548,7 +2548,7 @@ namespace Asm09Library
 				{
 					Output1Byte(ref bin, 0x00);
 				}
-				if (Opecode.ToUpper().Equals("FCS"))
+				if (Opecode.ToUpper().Equals("FCS") && bin.Length > 0)
 				{
 					bin[bin.Length - 1] |= 0x80;
 				}
@@ -2629,9 +2629,14 @@ namespace Asm09Library
 					}
 					if (!Label.Equals(""))
 					{
-						if (PC != LabelTable[IsCase ? Label : Label.ToUpper()])
+						string lb = IsCase ? Label : Label.ToUpper();
+						if (lb.StartsWith("@"))
 						{
-							LabelTable[IsCase ? Label : Label.ToUpper()] = PC;
+							lb = location + lb;
+						}
+						if (PC != LabelTable[lb])
+						{
+							LabelTable[lb] = PC;
 							IsContinue = true;
 						}
 					}

@@ -18,6 +18,9 @@ namespace KCWin.Tests
 			Assert.Equal(0x1000, asm.EntryAddress);
 			Assert.Equal(0x1005, asm.LabelInformation["MSG"]);
 			Assert.Contains(asm.AssembleList, s => s.Contains("1002 8E   1005"));
+			// 空の FCS と、プロシージャーの中のローカルラベル付き ORG
+			Assert.Equal(0, asm.Execute(new[] { " ORG $1000", " FCS \"\"", "P PROC", "@L ORG $1002", " LDX #@L", " ENDP" }, out bin));
+			Assert.Equal(new byte[] { 0, 0, 0x8E, 0x10, 0x02 }, bin);
 		}
 
 		[Fact]
@@ -58,6 +61,9 @@ namespace KCWin.Tests
 			Assert.Equal(0, asm.Execute(src, out bin));
 			Assert.Equal(new byte[] { 0x8B, 3, 0x8B, 3, 0x12, 0x55, 0x4E }, bin);
 			Assert.Equal(0x2005, asm.LabelInformation["LIBV"]);
+			// 偽の IF の中では、前方参照の IFEQ も組み立てない
+			Assert.Equal(0, asm.Execute(new[] { " IF 0", " IFEQ FWD", " FCB 1", " ENDIF", " ENDIF", "FWD EQU 0", " FCB 2" }, out bin));
+			Assert.Equal(new byte[] { 2 }, bin);
 			// 呼び出しの総数ではなく入れ子の深さを数える
 			string[] many = src.Take(6).Concat(Enumerable.Repeat(" .ADD2 1", 300)).ToArray();
 			Assert.Equal(0, asm.Execute(many, out bin));
@@ -88,6 +94,10 @@ namespace KCWin.Tests
 			Assert.Equal(0x4D00, start);
 			Assert.Equal(0x4D02, entry);
 			Assert.Equal("KC", header);
+			// チェックサムの誤りで例外になっても、ファイルは閉じる
+			File.WriteAllText(f, "S1041000FFFF\n");
+			Assert.ThrowsAny<System.Exception>(() => asm.ReadMotorolaS(f, ref start, ref entry, ref header));
+			using (new FileStream(f, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
 		}
 
 		[Fact]
