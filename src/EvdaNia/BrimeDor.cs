@@ -1258,11 +1258,17 @@ namespace EvdaNia
 						break;
 					case Type.Divi:
 						list.MoveNext();
-						result /= CalcSign(list);
+						int divisor = CalcSign(list);
+						if (divisor == 0)
+							throw new KCException(string.Format(KCMsg.ExpressionSyntaxError, "/"), 式不正);
+						result /= divisor;
 						break;
 					case Type.Keyword:
 						list.MoveNext();
-						result %= CalcSign(list);
+						int modulus = CalcSign(list);
+						if (modulus == 0)
+							throw new KCException(string.Format(KCMsg.ExpressionSyntaxError, "MOD"), 式不正);
+						result %= modulus;
 						break;
 				}
 			}
@@ -4093,6 +4099,7 @@ namespace EvdaNia
 						if (!stat.IsToken(Type.Eol))
 							throw new KCException(string.Format(KCMsg.ExpressionSyntaxError, stat.Current().Text), 条件コンパイル不正);
 					} catch (Exception e) {
+						isCond = false;
 						TextAdd(s, filename, lineno);
 						ErrAdd(Text.Length-1, 条件コンパイル不正, ERROR, e.Message);
 						cond = 0;
@@ -4151,6 +4158,7 @@ namespace EvdaNia
 							if (!stat.IsToken(Type.Eol))
 								throw new KCException(string.Format(KCMsg.ExpressionSyntaxError, stat.Current().Text), 条件コンパイル不正);
 						} catch (Exception e) {
+							isCond = false;
 							TextAdd(s, filename, lineno);
 							ErrAdd(Text.Length-1, 条件コンパイル不正, ERROR, e.Message);
 							cond = 0;
@@ -4330,7 +4338,7 @@ namespace EvdaNia
 								try {
 									string path = GetFilePath(param[0]);
 									string[] ntext = File.ReadAllLines(path, Encoding.GetEncoding(isKanji?"shift_jis":"Windows-1252"));
-									PreProcess(ntext, path, ++nest);
+									PreProcess(ntext, path, nest + 1);
 								} catch (Exception e) {
 									TextAdd(s, filename, lineno);
 									ErrAdd(Text.Length-1, ファイル不正, ERROR, e.Message);
@@ -4435,7 +4443,7 @@ namespace EvdaNia
 					Tokens l = LineAnalysis(RebuildDefine(list[i].Text, paramtable), 0);
 					l.Remove();
 					List<string> subapplylist = applylist.ToList();
-					subapplylist.Remove(list[i].Text);
+					subapplylist.Remove(ignoreCase ? list[i].Text.ToUpper() : list[i].Text);
 					l = DeployDefine(l, subapplylist);
 					foreach (Token t in l)
 						result.Add(t);

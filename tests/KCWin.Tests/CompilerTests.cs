@@ -22,6 +22,10 @@ namespace KCWin.Tests
 			Assert.Contains(kc.ErrorInformation, e => e.Message == "#IF has appeared without #ENDIF.");
 			Assert.Equal(0, kc.Execute(new[] { "B=2" }, "t.k", out asm, true));
 			Assert.Contains(asm, s => s.StartsWith(" std "));
+			// 式の誤った #if のあとも、定数は名前で解決される
+			Assert.Equal(-2, kc.Execute(new[] { "#if (", "#endif" }, "t.k", out asm, true));
+			Assert.Equal(0, kc.Execute(new[] { "CONST N=4", "CODE N#" }, "t.k", out asm, true));
+			Assert.Contains(asm, s => s.StartsWith(" fcb $00,$04"));
 		}
 
 		[Fact]
@@ -33,6 +37,9 @@ namespace KCWin.Tests
 			var kc = new BrimeDor();
 			string[] src = kc.GetIncludedSource(Path.Combine(d, "main.k"), "", true, true);
 			Assert.Equal(new[] { "A=1", "B=2 " }, src);
+			// 並んだ #include は入れ子に数えない
+			File.WriteAllLines(Path.Combine(d, "many.k"), Enumerable.Repeat("#include \"sub.k\"", 300));
+			Assert.Equal(300, kc.GetIncludedSource(Path.Combine(d, "many.k"), "", true, true).Length);
 		}
 
 		// コンパイルして、ランタイムより前のアセンブラを _Line= なしで返す

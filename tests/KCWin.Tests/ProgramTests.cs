@@ -32,10 +32,11 @@ namespace KCWin.Tests
 		[Fact]
 		public void StatementErrorsAreListedAndCounted()
 		{
-			var r = Kc.Compile(Kc.NewDir(), "A=1\nA=)\nNEXT I\n", "/Y");
+			var r = Kc.Compile(Kc.NewDir(), "A=1\nA=)\nNEXT I\nB=1/0\n", "/Y");
 			Assert.Equal(-2, (sbyte)r.Code);
 			Assert.Contains("000002 A=)\n***E40  Expression syntax error near ')'\n000003 NEXT I\n***E10  'NEXT' has appeared without 'FOR'.", r.Output.Replace("\r", ""));
-			Assert.Contains("2件のエラーが発生しました。", r.Output);
+			Assert.Contains("000004 B=1/0\n***E40  Expression syntax error near '/'", r.Output.Replace("\r", ""));
+			Assert.Contains("3件のエラーが発生しました。", r.Output);
 		}
 
 		[Fact]
@@ -158,7 +159,7 @@ namespace KCWin.Tests
 			File.WriteAllText(Path.Combine(d, "inc.k"), "INC=5\n");
 			var r = Kc.Compile(d, "#define TWICE(x) ((x)*2)\n#define CAT(a,b) a##b\n#define Q(x) #x\n#define N 3\n#include \"inc.k\"\n"
 				+ "#if N>3\nA=1\n#elif N>2\nA=TWICE(N)\n#else\nA=8\n#endif\n#undef N\n#ifdef N\nB=1\n#endif\n#ifndef N\nCAT(V,1)=9\n#endif\n"
-				+ "PRINT Q(HI)\n#asm\n nop\n#endasm\n", "/V", "/Y");
+				+ "PRINT Q(HI)\n#asm\n nop\n#endasm\n#define Z z+1\n#if z\n#endif\n", "/V", "/Y");
 			Assert.Equal(0, r.Code);
 			Assert.Contains("3個の変数を使用しています。\nA         4C02    INC       4C00    V1        4C04", r.Output.Replace("\r", ""));
 			Assert.Contains(" ldd #$0006 _Line=000001\n std <$4c02", Asm(d));
